@@ -48,10 +48,10 @@ def rpc(data):
         while take(1) == b'\x01':
             rows.append(tuple(int.from_bytes(v, 'little', signed=True) if v else None
                               for v in (take(take(1)[0]) for _ in types[type_name])))
-        tables[param] = rows
-        db.execute(f'DROP TABLE IF EXISTS temp.{param[1:]}')
-        db.execute(f'CREATE TEMP TABLE {param[1:]} ({",".join(types[type_name])})')
-        insert(param[1:], rows)
+        tables[param], table = rows, param[1:]
+        db.execute(f'DROP TABLE IF EXISTS temp.{table}')
+        db.execute(f'CREATE TEMP TABLE {table} ({",".join(types[type_name])})')
+        insert(table, rows)
     print(proc, *(f'{k}={v}' for k, v in tables.items()), file=sys.stderr)
     body = procs[proc]
     for param in tables:
@@ -69,8 +69,9 @@ def answer(kind, data):
         return b'\xad' + struct.pack('<H', len(ack)) + ack + done
     data = data[int.from_bytes(data[:4], 'little'):]
     if kind == 1:
-        print(data.decode('utf-16-le'), file=sys.stderr)
-        return result(db.execute(data.decode('utf-16-le')), 0xFD)
+        sql = data.decode('utf-16-le')
+        print(sql, file=sys.stderr)
+        return result(db.execute(sql), 0xFD)
     if kind == 3:
         return rpc(data)
     request, xact = int.from_bytes(data[:2], 'little'), bytes(8)
