@@ -23,5 +23,9 @@ if [ ! -f $d/principal ]; then
     kadmin.local -q "addprinc -pw stub $(id -un)" >/dev/null
     kadmin.local -q "addprinc -randkey MSSQLSvc/localhost" >/dev/null
 fi
-pgrep -x krb5kdc >/dev/null || krb5kdc
-echo stub | kinit $(id -un) >/dev/null
+# A KDC that is still ending after a stop does not answer: wait for it, then start a new one.
+for try in 1 2 3 4 5 6 7 8 9 10; do
+    pgrep -x krb5kdc >/dev/null || krb5kdc
+    echo stub | kinit $(id -un) >/dev/null && break
+    sleep 1
+done
