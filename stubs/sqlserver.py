@@ -38,6 +38,7 @@ def rpc(data):
         return take(int.from_bytes(take(size), 'little') * 2).decode('utf-16-le')
 
     proc, _, tables = name(2), take(2), {}
+    body = procs[proc]
     while at < len(data):
         param, _ = name(), take(2)
         type_name = '.'.join([name(), name(), name()][1:])
@@ -52,10 +53,8 @@ def rpc(data):
         db.execute(f'DROP TABLE IF EXISTS temp.{table}')
         db.execute(f'CREATE TEMP TABLE {table} ({",".join(types[type_name])})')
         insert(table, rows)
+        body = body.replace(param, table)
     print(proc, *(f'{k}={v}' for k, v in tables.items()), file=sys.stderr)
-    body = procs[proc]
-    for param in tables:
-        body = body.replace(param, param[1:])
     return result(db.execute(body), 0xFE)
 
 
