@@ -64,20 +64,19 @@ namespace TVP_CompileProb
                     records.Add(rec);
 
                     SqlDataReader rdr = null;
-                    SqlDataReader ttt = null;
 
                     for (int i = 0; i < 100; ++i)
                     {
                         //4. Execute the stored proc.
-                        ttt = insertCommand.ExecuteReader();
+                        rdr = insertCommand.ExecuteReader();
 
                         // Only the first row of each result is read; a false return (empty result)
                         // is not checked.
-                        ttt.Read();
+                        rdr.Read();
 
                         // Closing each reader before the next ExecuteReader keeps one open reader
                         // per loop pass.
-                        ttt.Close();
+                        rdr.Close();
                     }
                 }
             }
